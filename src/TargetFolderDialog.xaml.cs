@@ -41,7 +41,7 @@ namespace WindowsPhoneCommands
             // first time.
             if (!_loaded)
             {
-                Title                  = Resources.ToolWindowTitle + " " + Resources.XTitDialogTargetFolder;
+                Title                  = WindowsPhoneCommands.Resources.ToolWindowTitle + " " + WindowsPhoneCommands.Resources.XTitDialogTargetFolder;
                 CboFolder.ItemsSource  = EnvPhoneDevice.GetListFolderFromProject(SelectedProject);
 
                 DirectoryInfo fol = new FileInfo(SelectedProject.FullName).Directory;

@@ -40,7 +40,7 @@ namespace WindowsPhoneCommands
             InitializeComponent();
             Background = VsTheming.GetDialogBackground();
             Foreground = VsTheming.GetWindowText();
-            Title = Resources.ToolWindowTitle + " " + Resources.InspectAppSettings;
+            Title = WindowsPhoneCommands.Resources.ToolWindowTitle + " " + WindowsPhoneCommands.Resources.InspectAppSettings;
             Loaded += InspectAppSettingsDialogLoaded;
         }
 
@@ -62,7 +62,7 @@ namespace WindowsPhoneCommands
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(ex.Message, Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(ex.Message, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             _loaded = true;
@@ -81,7 +81,7 @@ namespace WindowsPhoneCommands
             TreeSettings.Items.Clear();
             var maintreeview = new TreeViewWithIcons()
                                    {
-                                       HeaderText = Resources.AppSettings,
+                                       HeaderText = WindowsPhoneCommands.Resources.AppSettings,
                                        Tag = null,
                                        Icon =
                                            new BitmapImage(new Uri("/WindowsPhoneCommands;component/Resources/ApplicationIconLoaded.jpg",

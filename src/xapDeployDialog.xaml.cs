@@ -77,7 +77,7 @@ namespace WindowsPhoneCommands
 
             if (!File.Exists(xapfile))
             {
-                MessageBox.Show(Resources.FileNotExist, Resources.ToolWindowTitle);
+                MessageBox.Show(WindowsPhoneCommands.Resources.FileNotExist, WindowsPhoneCommands.Resources.ToolWindowTitle);
                 Clearxap();
                 return;
             }
@@ -85,7 +85,7 @@ namespace WindowsPhoneCommands
             if (!WPhoneDevice.IsConnected)
             {
                 Clearxap();
-                MessageBox.Show(Resources.ConnectionLost,Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(WindowsPhoneCommands.Resources.ConnectionLost,WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -114,7 +114,7 @@ namespace WindowsPhoneCommands
             catch (Exception ex)
             {
                 Clearxap();
-                MessageBox.Show(Resources.LaunchError + ex.Message, Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(WindowsPhoneCommands.Resources.LaunchError + ex.Message, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -123,7 +123,7 @@ namespace WindowsPhoneCommands
             if (!WPhoneDevice.IsConnected)
             {
                 Clearxap();
-                MessageBox.Show(Resources.ConnectionLost,Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(WindowsPhoneCommands.Resources.ConnectionLost,WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -161,12 +161,12 @@ namespace WindowsPhoneCommands
             catch (OutOfMemoryException ex)
             {
                 Cursor = back;
-                MessageBox.Show(Resources.OutOfMemoryDevice + WPhoneDevice.ErroCodeDevice(ex.Message));
+                MessageBox.Show(WindowsPhoneCommands.Resources.OutOfMemoryDevice + WPhoneDevice.ErroCodeDevice(ex.Message));
             }
             catch (Exception ex)
             {
                 Cursor = back;
-                MessageBox.Show(Resources.DeployError + WPhoneDevice.ErroCodeDevice(ex.Message), Resources.ToolWindowTitle);
+                MessageBox.Show(WindowsPhoneCommands.Resources.DeployError + WPhoneDevice.ErroCodeDevice(ex.Message), WindowsPhoneCommands.Resources.ToolWindowTitle);
             }
             // This runs after success and failure alike, so every attempt ends with an empty file
             // box and disabled buttons.
@@ -184,7 +184,7 @@ namespace WindowsPhoneCommands
             if (!WPhoneDevice.IsConnected)
             {
                 Clearxap();
-                MessageBox.Show(Resources.ConnectionLost,Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(WindowsPhoneCommands.Resources.ConnectionLost,WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -212,12 +212,12 @@ namespace WindowsPhoneCommands
             catch (OutOfMemoryException ex)
             {
                 Cursor = back;
-                MessageBox.Show(Resources.OutOfMemoryDevice + WPhoneDevice.ErroCodeDevice(ex.Message));
+                MessageBox.Show(WindowsPhoneCommands.Resources.OutOfMemoryDevice + WPhoneDevice.ErroCodeDevice(ex.Message));
             }
             catch (Exception ex)
             {
                 Cursor = back;
-                MessageBox.Show(Resources.DeployError + WPhoneDevice.ErroCodeDevice(ex.Message),Resources.ToolWindowTitle);
+                MessageBox.Show(WindowsPhoneCommands.Resources.DeployError + WPhoneDevice.ErroCodeDevice(ex.Message),WindowsPhoneCommands.Resources.ToolWindowTitle);
             }
             Clearxap();
             Cursor = back;

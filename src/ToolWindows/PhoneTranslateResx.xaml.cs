@@ -242,14 +242,14 @@ namespace WindowsPhoneCommands.ToolWindows
 			// Selected file is in root project
 			if (folderproject == null && fi.Directory.FullName + "\\" == _rootProject)
 			{
-				files.AddRange((from projectItem in project.ProjectItems.OfType<ProjectItem>() select projectItem.Properties.Item("FullPath").Value.ToString() into fullname select new FileInfo(fullname) into finf where finf.Name.StartsWith(fname) && (finf.Name.EndsWith(fi.Extension) && finf.Name != fi.Name) select fullname).ToList());
+				files.AddRange((from projectItem in project.ProjectItems.OfType<ProjectItem>() select projectItem.Properties.Item("FullPath").Value.ToString() into fullname select new FileInfo(fullname) into finf where finf.Name.StartsWith(fname) && (finf.Name.EndsWith(fi.Extension) && finf.Name != fi.Name) select finf.FullName).ToList());
 			}
 			else
 			{
 				//	search culture resource in .resx full path selected 
 				if (folderproject != null)
 				{
-					files.AddRange((from ProjectItem projectItem in folderproject.ProjectItems.OfType<ProjectItem>() select projectItem.Properties.Item("FullPath").Value.ToString() into fullname select new FileInfo(fullname) into finf where finf.Name.StartsWith(fname) && (finf.Name.EndsWith(fi.Extension) && finf.Name != fi.Name) select fullname).ToList());
+					files.AddRange((from ProjectItem projectItem in folderproject.ProjectItems.OfType<ProjectItem>() select projectItem.Properties.Item("FullPath").Value.ToString() into fullname select new FileInfo(fullname) into finf where finf.Name.StartsWith(fname) && (finf.Name.EndsWith(fi.Extension) && finf.Name != fi.Name) select finf.FullName).ToList());
 				}
 			}
 
@@ -791,7 +791,7 @@ namespace WindowsPhoneCommands.ToolWindows
 					return;
 				}
 
-                if (dlg.Key != EncryptDecryptMd5.DecryptString(UserSettings.Current.Md5Password, "PASSWORD_ENCRYPTION_KEY"))
+                if (dlg.Key != EncryptDecryptMd5.DecryptString(UserSettings.Current.Md5Password, "ENCRYPTION-KEY-PLACEHOLDER"))
                 {
                     MessageBox.Show(WindowsPhoneCommands.Resources.PwdInvalid, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 					return;

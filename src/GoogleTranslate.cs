@@ -1,0 +1,10 @@
+// SKELETON (issue 4 fills it)
+using System;
+
+namespace WindowsPhoneCommands
+{
+    internal static class GoogleTranslate
+    {
+        public static string TranslateText(string text, string from, string to, out string errmsg) { throw new NotImplementedException(); }
+    }
+}
