@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml;
 
 namespace WindowsPhoneCommands
@@ -18,20 +19,29 @@ namespace WindowsPhoneCommands
         }
 
         /// <summary>
-        /// True when every typed character is a digit, so the version and count boxes take numbers only.
+        /// True when every typed character is a digit '0'-'9', so the version and count boxes take numbers only.
         /// </summary>
         public static bool ValidNumericChars(string text)
         {
-            return text.All(char.IsDigit);
+            return text.All(c => c >= '0' && c <= '9');
         }
 
         /// <summary>
         /// Callers assign the result through the XML DOM, which escapes markup itself; what is left
-        /// to do is dropping the characters that XML cannot hold, so the manifest still saves.
+        /// to do is dropping the characters that XML cannot hold, so the manifest still saves; a valid
+        /// surrogate pair stays.
         /// </summary>
         public static string XmlEscape(string text)
         {
-            return new string(text.Where(XmlConvert.IsXmlChar).ToArray());
+            var kept = new StringBuilder(text.Length);
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (XmlConvert.IsXmlChar(text[i]))
+                    kept.Append(text[i]);
+                else if (i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], text[i]))
+                    kept.Append(text, i++, 2);
+            }
+            return kept.ToString();
         }
     }
 }

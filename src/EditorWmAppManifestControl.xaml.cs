@@ -65,7 +65,8 @@ namespace WindowsPhoneCommands
                 List<string> xamlfiles = EnvPhoneDevice.GetListFilesFromProject(prj, new String[] { ".XAML" });
                 CboIcon.ItemsSource = iconfiles;
                 CboTileBg.ItemsSource = iconfiles;
-                CboStartPage.ItemsSource = xamlfiles;
+                // NavigationPage is a page address, with '/' between folders.
+                CboStartPage.ItemsSource = xamlfiles.ConvertAll(f => f.Replace('\\', '/'));
                 LoadXml();
             }
             _loaded = true;

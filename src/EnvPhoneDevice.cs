@@ -425,8 +425,8 @@ namespace WindowsPhoneCommands
         }
 
         /// <summary>
-        /// Adds the app to the cache, or updates the title of the entry with the same product id
-        /// (braces or not), keeping the alias it has.
+        /// Adds the app to the cache, or updates the title and the alias of the entry with the same
+        /// product id (braces or not).
         /// </summary>
         public static void UpdateCacheApp(string title, string renameTitle, string productId)
         {
@@ -436,7 +436,10 @@ namespace WindowsPhoneCommands
             if (app == null)
                 apps.Add(new WpDeployApplication { Guid = guid, Title = title, RenameTitle = renameTitle });
             else
+            {
                 app.Title = title;
+                app.RenameTitle = renameTitle;
+            }
             using (var stream = File.Create(Path.Combine(Common.FolderData(), CacheAppFile)))
             {
                 new XmlSerializer(typeof(List<WpDeployApplication>)).Serialize(stream, apps);

@@ -827,7 +827,8 @@ namespace WindowsPhoneCommands
                     }
 
                 // Placeholders {0}, {1} and {2} receive namespace, class name and resource class;
-                // with no embedded template the result is empty.
+                // the VB template has no {0}, as VB puts the root namespace in front itself. With
+                // no embedded template the result is empty.
                 templatecode = templatecode.Replace("{0}", nameSpace);
                 templatecode = templatecode.Replace("{1}", className);
                 templatecode = templatecode.Replace("{2}", fullNameNeutralResxClass);

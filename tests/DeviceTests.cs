@@ -64,7 +64,7 @@ namespace WindowsPhoneCommands.Tests
         }
 
         [Fact]
-        public void RedeployWithBracesUpdatesTitleAndKeepsAlias()
+        public void RedeployWithBracesUpdatesTitleAndAlias()
         {
             XapFile xap = Deploy("7C2F1D3B-4E5A-4F6B-9CAD-1E2F3A4B5C6D", "First");
             EnvPhoneDevice.UpdateCacheApp(xap.Title, "Alias", xap.Guid);
@@ -73,7 +73,7 @@ namespace WindowsPhoneCommands.Tests
 
             WpDeployApplication app = Assert.Single(WPhoneDevice.GetInstalledApps());
             Assert.Equal("Second", app.Title);
-            Assert.Equal("Alias", app.RenameTitle);
+            Assert.Equal("Second", app.RenameTitle);
         }
 
         [Fact]
