@@ -20,13 +20,17 @@ namespace WindowsPhoneCommands.Tests
         private readonly string _clientSecret;
 
         /// <summary>
-        /// A server whose Bing token endpoint accepts only this client id and secret.
+        /// A server on a free loopback port whose Bing token endpoint accepts only this client id and secret.
         /// </summary>
-        public TranslateServer(string clientId, string clientSecret)
+        public TranslateServer(string clientId, string clientSecret) : this(clientId, clientSecret, FreePort())
+        {
+        }
+
+        public TranslateServer(string clientId, string clientSecret, int port)
         {
             _clientId = clientId;
             _clientSecret = clientSecret;
-            BaseUrl = "http://127.0.0.1:" + FreePort() + "/";
+            BaseUrl = "http://127.0.0.1:" + port + "/";
             _listener.Prefixes.Add(BaseUrl);
         }
 

@@ -762,40 +762,9 @@ namespace WindowsPhoneCommands.ToolWindows
 				}
 			}
 
-			switch (UserSettings.Current.EngineTranslate)
+			if (!CanTranslate())
 			{
-				case EngineTranslate.Google:
-					break;
-				case EngineTranslate.Bing:
-					if (!UserSettings.Current.HasBingCredencial)
-					{
-						var bingInfo = new BingTranslatorInfoDialog();
-						bingInfo.ShowModal();
-						return;
-					}
-					break;
-				default:
-					// Only Google and Bing are supported. Any other setting stops here before the
-					// grid is locked.
-					throw new ArgumentOutOfRangeException();
-			}
-
-			// Security: prompt pwd.
-			if (UserSettings.Current.PromptPwd)
-			{
-				var dlg = new PwdDialog();
-				dlg.ShowModal();
-				if (string.IsNullOrEmpty(dlg.Key))
-				{
-					MessageBox.Show(WindowsPhoneCommands.Resources.PwdEmpty, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
-					return;
-				}
-
-                if (dlg.Key != EncryptDecryptMd5.DecryptString(UserSettings.Current.Md5Password, "ENCRYPTION-KEY-PLACEHOLDER"))
-                {
-                    MessageBox.Show(WindowsPhoneCommands.Resources.PwdInvalid, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
-					return;
-				}
+				return;
 			}
 
 			// save state button
@@ -894,19 +863,7 @@ namespace WindowsPhoneCommands.ToolWindows
 								string s;
 								string errmsg;
 
-								switch (UserSettings.Current.EngineTranslate)
-								{
-									case EngineTranslate.Google:
-										// Only two-letter language codes go to the engine. "pt-BR"
-										// and "pt-PT" therefore receive the same translation.
-										s = GoogleTranslate.TranslateText(sourcevalue.ToString(), sourcelng.Substring(0, 2), targetlng.Substring(0, 2), out errmsg);
-										break;
-									case EngineTranslate.Bing:
-										s = BingTranslate.TranslateText(sourcevalue.ToString(), sourcelng.Substring(0, 2), targetlng.Substring(0, 2), out errmsg);
-										break;
-									default:
-										throw new ArgumentOutOfRangeException();
-								}
+								s = TranslateText(sourcevalue.ToString(), sourcelng, targetlng, out errmsg);
 
 								// when process translate, throw error in webservice... invalit application id in microsoft
 								if (!string.IsNullOrEmpty(errmsg))
@@ -935,6 +892,69 @@ namespace WindowsPhoneCommands.ToolWindows
 					}
 				};
 			_workerTranlate.RunWorkerAsync();
+		}
+
+		/// <summary>
+		/// The checks made before any translation: Bing needs its credentials, and the password
+		/// prompt, when set, must be answered with the stored password.
+		/// </summary>
+		private static bool CanTranslate()
+		{
+			switch (UserSettings.Current.EngineTranslate)
+			{
+				case EngineTranslate.Google:
+					break;
+				case EngineTranslate.Bing:
+					if (!UserSettings.Current.HasBingCredencial)
+					{
+						var bingInfo = new BingTranslatorInfoDialog();
+						bingInfo.ShowModal();
+						return false;
+					}
+					break;
+				default:
+					// Only Google and Bing are supported. Any other setting stops here before the
+					// grid is locked.
+					throw new ArgumentOutOfRangeException();
+			}
+
+			// Security: prompt pwd.
+			if (UserSettings.Current.PromptPwd)
+			{
+				var dlg = new PwdDialog();
+				dlg.ShowModal();
+				if (string.IsNullOrEmpty(dlg.Key))
+				{
+					MessageBox.Show(WindowsPhoneCommands.Resources.PwdEmpty, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+					return false;
+				}
+
+                if (dlg.Key != EncryptDecryptMd5.DecryptString(UserSettings.Current.Md5Password, "ENCRYPTION-KEY-PLACEHOLDER"))
+                {
+                    MessageBox.Show(WindowsPhoneCommands.Resources.PwdInvalid, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+					return false;
+				}
+			}
+
+			return true;
+		}
+
+		/// <summary>
+		/// The text translated by the engine of the settings; errmsg tells of an engine error.
+		/// </summary>
+		private static string TranslateText(string text, string sourcelng, string targetlng, out string errmsg)
+		{
+			switch (UserSettings.Current.EngineTranslate)
+			{
+				case EngineTranslate.Google:
+					// Only two-letter language codes go to the engine. "pt-BR"
+					// and "pt-PT" therefore receive the same translation.
+					return GoogleTranslate.TranslateText(text, sourcelng.Substring(0, 2), targetlng.Substring(0, 2), out errmsg);
+				case EngineTranslate.Bing:
+					return BingTranslate.TranslateText(text, sourcelng.Substring(0, 2), targetlng.Substring(0, 2), out errmsg);
+				default:
+					throw new ArgumentOutOfRangeException();
+			}
 		}
 
 		private void UpdateCursor(Cursor cur)
@@ -1354,6 +1374,26 @@ namespace WindowsPhoneCommands.ToolWindows
 							var microsofttrans = new MenuItem { Header = String.Format(WindowsPhoneCommands.Resources.MenuTransTo, header) };
 							microsofttrans.Click += delegate
 							{
+								if (!CanTranslate())
+								{
+									return;
+								}
+
+								string errmsg;
+								string s = TranslateText(row.Item.GetType().GetProperty("SourceValue").GetValue(row.Item, null) as string ?? string.Empty,
+									EnvPhoneDevice.GetKeyPhoneLanguageSupport((string)CboPrjLng.SelectedItem), editfield.Replace("Value_", ""), out errmsg);
+								if (!string.IsNullOrEmpty(errmsg))
+								{
+									MessageBox.Show(WindowsPhoneCommands.Resources.ErrEngine, WindowsPhoneCommands.Resources.ToolWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+									return;
+								}
+
+								if (!string.IsNullOrEmpty(s))
+								{
+									row.Item.GetType().GetProperty(editfield).SetValue(row.Item, s, null);
+									_qtdTargetNOk--;
+									Dispatcher.BeginInvoke(new Action(RefreshItens), DispatcherPriority.ApplicationIdle, null);
+								}
 							};
 							cm.Items.Add(microsofttrans);
 						}
