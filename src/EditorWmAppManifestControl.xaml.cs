@@ -180,7 +180,10 @@ namespace WindowsPhoneCommands
             else
             {
                 if (control.BorderBrush != control.Tag && control.Tag != null)
+                {
                     control.BorderBrush = (SolidColorBrush)control.Tag;
+                    control.ToolTip = null;
+                }
             }
             return error ? 1 : 0;
         }

@@ -110,6 +110,7 @@ namespace WindowsPhoneCommands {
                 if ((object)control.BorderBrush != control.Tag) {
                     if (control.Tag != null) {
                         control.BorderBrush = (System.Windows.Media.Brush)control.Tag;
+                        control.ToolTip = null;
                     }
                 }
             }

@@ -306,6 +306,9 @@ namespace WindowsPhoneCommands
             SetNeutralLng(CboPrjLng.Text, false);
             foreach (string suplng1 in listlanguages)
             {
+                // The solution is searched for the file found on disk: the full-culture name, else
+                // the two-letter one.
+                string lngfile = System.IO.File.Exists(resfolder + fname + "." + suplng1 + ext) ? suplng1 : suplng1.Substring(0, 2);
                 foreach (
                     CheckBox chk in
                         Col0SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(
@@ -314,7 +317,7 @@ namespace WindowsPhoneCommands
                     CheckBox chkbox = chk;
                     // A file found on disk but not in the solution gets the " *** " suffix;
                     // SetNeutralLng strips it when the box is reset.
-                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + suplng1 + ext);
+                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
                     if (item == null) chkbox.Content += " ***";
                     // Disabled with opacity left at 1 means "already exists"; the neutral language
                     // is disabled with opacity 0. The save step tells the two apart by opacity.
@@ -327,7 +330,7 @@ namespace WindowsPhoneCommands
                             chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng1))
                 {
                     CheckBox chkbox = chk;
-                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + suplng1 + ext);
+                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
                     if (item == null) chkbox.Content += " ***";
                     chkbox.IsChecked = false;
                     chkbox.IsEnabled = false;
@@ -339,7 +342,7 @@ namespace WindowsPhoneCommands
                             chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng1))
                 {
                     CheckBox chkbox = chk;
-                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + suplng1 + ext);
+                    ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
                     if (item == null) chkbox.Content += " ***";
                     chkbox.IsChecked = false;
                     chkbox.IsEnabled = false;
@@ -385,8 +388,11 @@ namespace WindowsPhoneCommands
             else
             {
                 if (control.BorderBrush != control.Tag && control.Tag != null)
-                    // If no error restore the original brush
+                {
+                    // If no error restore the original brush and drop the error tooltip
                     control.BorderBrush = (Brush)control.Tag;
+                    control.ToolTip = null;
+                }
             }
             return error ? 1 : 0;
         }
@@ -773,34 +779,41 @@ namespace WindowsPhoneCommands
                         (uint)__VSSLNCLOSEOPTIONS.SLNCLOSEOPT_UnloadProject,
                         hier, 0));
 
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.Load(path);
-                // New elements must use the project's default namespace, otherwise they would be
-                // written with an empty xmlns and not be read as part of the build schema.
-                string prefix = doc.GetElementsByTagName("Project")[0].Attributes["xmlns"].Value;
-                XmlNodeList childNodes = doc.GetElementsByTagName("SupportedCultures");
-                // An existing SupportedCultures element is replaced; otherwise one is added in the
-                // same property group as AssemblyName. With neither present the file is saved
-                // unchanged.
-                if (childNodes.Count == 1)
+                try
                 {
-                    childNodes[0].InnerText = newsuporLgj;
-                }
-                else
-                {
-                    childNodes = doc.GetElementsByTagName("AssemblyName");
-                    if (childNodes.Count == 1 && childNodes[0].ParentNode != null)
+                    XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
+                    doc.Load(path);
+                    // New elements must use the project's default namespace, otherwise they would be
+                    // written with an empty xmlns and not be read as part of the build schema.
+                    string prefix = doc.GetElementsByTagName("Project")[0].Attributes["xmlns"].Value;
+                    XmlNodeList childNodes = doc.GetElementsByTagName("SupportedCultures");
+                    // An existing SupportedCultures element is replaced; otherwise one is added in the
+                    // same property group as AssemblyName. With neither present the file is saved
+                    // unchanged.
+                    if (childNodes.Count == 1)
                     {
-                        XmlElement xnode = doc.CreateElement("SupportedCultures", prefix);
-                        xnode.InnerText = newsuporLgj;
-                        childNodes[0].ParentNode.AppendChild(xnode);
+                        childNodes[0].InnerText = newsuporLgj;
                     }
+                    else
+                    {
+                        childNodes = doc.GetElementsByTagName("AssemblyName");
+                        if (childNodes.Count == 1 && childNodes[0].ParentNode != null)
+                        {
+                            XmlElement xnode = doc.CreateElement("SupportedCultures", prefix);
+                            xnode.InnerText = newsuporLgj;
+                            childNodes[0].ParentNode.AppendChild(xnode);
+                        }
+                    }
+                    doc.Save(path);
                 }
-                doc.Save(path);
-                // Reloads the project unloaded above; this runs only when the solution service is
-                // available, which is also the only case where it was unloaded.
-                Package.EnvDte.ExecuteCommand("Project.ReloadProject", "");
+                finally
+                {
+                    // Reloads the project unloaded above, also when the edit failed; this runs only
+                    // when the solution service is available, which is also the only case where it
+                    // was unloaded.
+                    Package.EnvDte.ExecuteCommand("Project.ReloadProject", "");
+                }
             }
         }
 

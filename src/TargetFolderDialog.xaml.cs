@@ -76,10 +76,10 @@ namespace WindowsPhoneCommands
                     item             = Package.EnvDte.Solution.FindProjectItem(filter);
                 }
 
-                if (item != null)
+                if (item != null && !_previewFiles.Contains(filter))
                 {
                     // Keeps the path searched, not the item's path, and stays in step with
-                    // listFolders so both lists hold the same variants in key order.
+                    // listFolders so both lists hold the same variants in key order, each once.
                     _previewFiles.Add (filter);     
                     listFolders.Add(item.Name);
                 }

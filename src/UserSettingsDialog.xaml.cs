@@ -53,15 +53,15 @@ namespace WindowsPhoneCommands {
             BoxBing.IsEnabled = false;
             TxtBingClientId.Text = UserSettings.Current.BingClientId;
             TxtBingSecret.Text = UserSettings.Current.BingSecretCode;
-            ChkDefaultCred.IsChecked = true;
+            ChkDefaultCred.IsChecked = string.IsNullOrEmpty(UserSettings.Current.ProxyAddressAndPort);
             TxtServerPort.Text = UserSettings.Current.ProxyAddressAndPort;
             TxtDomain.Text = UserSettings.Current.ProxyUserDomain;
             TxtUser.Text = UserSettings.Current.ProxyUserName;
             TxtPwdProxy.Password = EncryptDecryptMd5.DecryptString(UserSettings.Current.ProxyPassword, EncryptDecryptMd5.DecryptString(UserSettings.Current.Md5Password, "ENCRYPTION-KEY-PLACEHOLDER"));
-            TxtServerPort.IsEnabled = false;
-            TxtDomain.IsEnabled = false;
-            TxtUser.IsEnabled = false;
-            TxtPwdProxy.IsEnabled = false;
+            TxtServerPort.IsEnabled = ChkDefaultCred.IsChecked != true;
+            TxtDomain.IsEnabled = ChkDefaultCred.IsChecked != true;
+            TxtUser.IsEnabled = ChkDefaultCred.IsChecked != true;
+            TxtPwdProxy.IsEnabled = ChkDefaultCred.IsChecked != true;
             BntTestConn.IsEnabled = true;
         }
 
@@ -116,6 +116,7 @@ namespace WindowsPhoneCommands {
             else {
                 if (control.BorderBrush != control.Tag && control.Tag != null) {
                     control.BorderBrush = (Brush)control.Tag;
+                    control.ToolTip = null;
                 }
             }
             return error ? 1 : 0;

@@ -354,6 +354,8 @@ namespace WindowsPhoneCommands
             var monitorSel = (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
             monitorSel.GetCurrentSelection(out ppHier, out pitemid, out ppMIS, out ppSC);
             var selectedHierarchy = Marshal.GetTypedObjectForIUnknown(ppHier, typeof(IVsHierarchy)) as IVsHierarchy;
+            Marshal.Release(ppHier);
+            if (ppSC != IntPtr.Zero) Marshal.Release(ppSC);
 
             if (selectedHierarchy != null)
             {
@@ -412,6 +414,8 @@ namespace WindowsPhoneCommands
             var monitorSel = (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
             monitorSel.GetCurrentSelection(out ppHier, out pitemid, out ppMis, out ppSc);
             var selectedHierarchy = Marshal.GetTypedObjectForIUnknown(ppHier, typeof(IVsHierarchy)) as IVsHierarchy;
+            Marshal.Release(ppHier);
+            if (ppSc != IntPtr.Zero) Marshal.Release(ppSc);
 
             if (selectedHierarchy != null)
             {
@@ -483,6 +487,8 @@ namespace WindowsPhoneCommands
             var monitorSel = (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
             monitorSel.GetCurrentSelection(out ppHier, out pitemid, out ppMis, out ppSc);
             var selectedHierarchy = Marshal.GetTypedObjectForIUnknown(ppHier, typeof(IVsHierarchy)) as IVsHierarchy;
+            Marshal.Release(ppHier);
+            if (ppSc != IntPtr.Zero) Marshal.Release(ppSc);
 
             if (selectedHierarchy != null)
             {
@@ -519,6 +525,8 @@ namespace WindowsPhoneCommands
             var monitorSel = (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
             monitorSel.GetCurrentSelection(out ppHier, out pitemid, out ppMis, out ppSc);
             var selectedHierarchy = Marshal.GetTypedObjectForIUnknown(ppHier, typeof(IVsHierarchy)) as IVsHierarchy;
+            Marshal.Release(ppHier);
+            if (ppSc != IntPtr.Zero) Marshal.Release(ppSc);
 
             if (selectedHierarchy != null)
             {
@@ -564,6 +572,8 @@ namespace WindowsPhoneCommands
             var monitorSel = (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
             monitorSel.GetCurrentSelection(out ppHier, out pitemid, out ppMis, out ppSc);
             var selectedHierarchy = Marshal.GetTypedObjectForIUnknown(ppHier, typeof(IVsHierarchy)) as IVsHierarchy;
+            Marshal.Release(ppHier);
+            if (ppSc != IntPtr.Zero) Marshal.Release(ppSc);
 
             if (selectedHierarchy != null)
             {

@@ -118,7 +118,7 @@ namespace WindowsPhoneCommands
                     {
                         items = teste[0] + " (" + teste[1] + ")";
                     }
-                } else // Identifica se o node eh um IList
+                } else if (item.Value != null) // Identifica se o node eh um IList
                 {
                     Type typemain = item.Value.GetType();
                     var ilistvar = item.Value as IList;
@@ -169,15 +169,15 @@ namespace WindowsPhoneCommands
                                     IconWidth = 16,
                                     CheckedVisibled = false
                                 };
-                // Plain values get one child from ToString(). Lists get one child per element, in
-                // list order.
+                // Plain values get one child from ToString(), empty for null. Lists get one child
+                // per element, in list order.
                 if (nodeIsNode)
                 {
                     if (!nodeIsIList)
                     {
                         account.Items.Add(new TreeViewWithIcons()
                                               {
-                                                  HeaderText = item.Value.ToString(),
+                                                  HeaderText = Convert.ToString(item.Value),
                                                   Tag = null,
                                                   Icon = new BitmapImage(new Uri("/WindowsPhoneCommands;component/Resources/MineArrowRight.png", UriKind.RelativeOrAbsolute)),
                                                   IconHeight = 9,
@@ -192,7 +192,7 @@ namespace WindowsPhoneCommands
                         {
                             account.Items.Add(new TreeViewWithIcons()
                                                   {
-                                                      HeaderText = ivar.ToString(),
+                                                      HeaderText = Convert.ToString(ivar),
                                                       Tag = null,
                                                       Icon = new BitmapImage(new Uri("/WindowsPhoneCommands;component/Resources/MineArrowRight.png", UriKind.RelativeOrAbsolute)),
                                                       IconHeight = 9,

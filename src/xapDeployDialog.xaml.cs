@@ -97,10 +97,7 @@ namespace WindowsPhoneCommands
 
                 // Update needs an installed copy, so it is enabled only when the product id is
                 // already on the phone. New Deploy is enabled either way.
-                if (WPhoneDevice.CurrentDevice.IsApplicationInstalled(new Guid(_xap.Guid)))
-                {
-                    BntUpdDeploy.IsEnabled = true;
-                }
+                BntUpdDeploy.IsEnabled = WPhoneDevice.CurrentDevice.IsApplicationInstalled(new Guid(_xap.Guid));
                 BntNewDeploy.IsEnabled = true;
                 expanappdata.IsEnabled = true;
 

@@ -305,6 +305,7 @@ namespace WindowsPhoneCommands.ToolWindows
 			if (control.BorderBrush != control.Tag && control.Tag != null)
 			{
 				control.BorderBrush = (Brush)control.Tag;
+				control.ToolTip = null;
 			}
 			return 0;
 		}
@@ -562,9 +563,9 @@ namespace WindowsPhoneCommands.ToolWindows
 				mstyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(5)));
 
 				var estyle = new Style(typeof(TextBox));
-				mstyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap));
-				mstyle.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
-				mstyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(5)));
+				estyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap));
+				estyle.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
+				estyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(5)));
 
 				var stylexx = new Style(typeof(CheckBox));
 				stylexx.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
@@ -750,7 +751,7 @@ namespace WindowsPhoneCommands.ToolWindows
 			// in the middle a Translate, I'm ordering cancel
 			if (_workerTranlate != null)
 			{
-				if (_workerTranlate.CancellationPending)
+				if (_workerTranlate.IsBusy && _workerTranlate.CancellationPending)
 				{
 					return;
 				}
@@ -1182,23 +1183,23 @@ namespace WindowsPhoneCommands.ToolWindows
 								}
 							}
 						}
-
-						if (!update)
-						{
-							//update status, culture column not neutral resource
-							if (string.IsNullOrEmpty(sourcevalue.ToString()) && !string.IsNullOrEmpty(stringeditvalue))
-							{
-								_qtdTargetNOk--;
-							}
-							if (!string.IsNullOrEmpty(sourcevalue.ToString()) && string.IsNullOrEmpty(stringeditvalue))
-							{
-								_qtdTargetNOk++;
-							}
-						}
-
-						BntTran.IsEnabled = _qtdTargetNOk > 0;
-						QtdTotrans.Text = _qtdTargetNOk.ToString(CultureInfo.InvariantCulture);
 					}
+
+					if (!update)
+					{
+						//update status, culture column not neutral resource
+						if (string.IsNullOrEmpty(sourcevalue.ToString()) && !string.IsNullOrEmpty(stringeditvalue))
+						{
+							_qtdTargetNOk--;
+						}
+						if (!string.IsNullOrEmpty(sourcevalue.ToString()) && string.IsNullOrEmpty(stringeditvalue))
+						{
+							_qtdTargetNOk++;
+						}
+					}
+
+					BntTran.IsEnabled = _qtdTargetNOk > 0;
+					QtdTotrans.Text = _qtdTargetNOk.ToString(CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -1776,10 +1777,11 @@ namespace WindowsPhoneCommands.ToolWindows
                                     _qtdTargetNOk--;
                                 }
                             }
+                            // Orphans never counted in the progress range.
+                            PrgbarTrans.Maximum -= _headerLngs.Count;
                         }
 
 						//switch row, count now, after delete
-						PrgbarTrans.Maximum -= _headerLngs.Count;
 						QtdTotrans.Text = _qtdTargetNOk.ToString(CultureInfo.InvariantCulture);
 						QtdOrph.Text = _qtdKeyOrph.ToString(CultureInfo.InvariantCulture);
                     }
