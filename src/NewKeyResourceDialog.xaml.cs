@@ -107,7 +107,7 @@ namespace WindowsPhoneCommands {
             } else {
                 // Tag holds the brush saved before the error color; restoring only when it differs
                 // leaves a never-flagged control untouched.
-                if ((object)control.BorderBrush != control.Tag) {
+                if (control.BorderBrush != control.Tag) {
                     if (control.Tag != null) {
                         control.BorderBrush = (System.Windows.Media.Brush)control.Tag;
                         control.ToolTip = null;

@@ -23,8 +23,8 @@ namespace WindowsPhoneCommands
     [InstalledProductRegistration("#110", "#112", "2.0", IconResourceID = 400)]
     // This attribute is needed to let the shell know that this package exposes some menus.
     [ProvideMenuResource("Menus.ctmenu", 1)]
-    [Guid("a3cf75eb-8637-474f-8157-810cbb7dcabe")]
-    [ProvideAutoLoad("{ADFC4E64-0397-11D1-9F4E-00A0C911004F}")]
+    [Guid(GuidList.GuidWindowsPhoneCommandsPkgString)]
+    [ProvideAutoLoad(UIContextGuids80.NoSolution)]
     [ProvideToolWindow(typeof(WpcMainToolWindow),
         Orientation = ToolWindowOrientation.Left,
        Style = VsDockStyle.Tabbed)]
@@ -117,9 +117,7 @@ namespace WindowsPhoneCommands
 
         public object GetServiceHelper(Type type)
         {
-            var servicehelper =
-                 base.GetService(type);
-            return servicehelper;
+            return base.GetService(type);
         }
 
         public void ShowWindow(ToolWindowPane window)
@@ -142,24 +140,24 @@ namespace WindowsPhoneCommands
 
             get
             {
-                // The switch runs on the int value. Enc and EncMask share one text, and any mode
-                // not listed falls through to DebugError.
-                switch ((int)DbgmodeNew)
+                // Enc and EncMask share one text, and any mode not listed falls through to
+                // DebugError.
+                switch (DbgmodeNew)
                 {
-                    case (int)DBGMODE.DBGMODE_Break:
+                    case DBGMODE.DBGMODE_Break:
                         return WPhoneDevice.IsConnected ? Resources.Connected + " " + Resources.DebugBreak :
                         Resources.Disconnected + " " + Resources.DebugBreak;
 
-                    case (int)DBGMODE.DBGMODE_Run:
+                    case DBGMODE.DBGMODE_Run:
                         return WPhoneDevice.IsConnected ? Resources.Connected + " " + Resources.DebugRun :
                         Resources.Disconnected + " " + Resources.DebugRun;
 
-                    case (int)DBGMODE.DBGMODE_Enc:
-                    case (int)DBGMODE.DBGMODE_EncMask:
+                    case DBGMODE.DBGMODE_Enc:
+                    case DBGMODE.DBGMODE_EncMask:
                         return WPhoneDevice.IsConnected ? Resources.Connected + " " + Resources.DebugEnc :
                         Resources.Disconnected + " " + Resources.DebugEnc;
 
-                    case (int)DBGMODE.DBGMODE_Design:
+                    case DBGMODE.DBGMODE_Design:
                         return WPhoneDevice.IsConnected ? Resources.Connected :
                         Resources.Disconnected;
                 }
@@ -290,15 +288,14 @@ namespace WindowsPhoneCommands
         private void LaunchEditManifest(Project project, string itempath)
         {
 
-            var uiShell = GetService(typeof(SVsSolution)) as IVsSolution;
-            var guid = EnvPhoneDevice.GetProjectGuid(uiShell, project);
+            var solution = GetService(typeof(SVsSolution)) as IVsSolution;
+            var guid = EnvPhoneDevice.GetProjectGuid(solution, project);
 
-            // The pane id is derived from the project GUID string hash minus the command id (for
-            // an int, GetHashCode returns the value itself, so 0x102 gives 258). For example, a
-            // hash of 1000 gives id 742 and a hash of -1000 gives id 1258. CloseToolWindows uses
+            // The pane id is derived from the project GUID string hash minus the command id (0x102
+            // is 258). For example, a hash of 1000 gives id 742 and a hash of -1000 gives id 1258. CloseToolWindows uses
             // the same formula, so any change here must also be made there, or the window will not
             // be found when its project closes.
-            var editManifest = (WmAppManifestToolWindow)CreateWindow<WmAppManifestToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x102.GetHashCode()));
+            var editManifest = (WmAppManifestToolWindow)CreateWindow<WmAppManifestToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x102));
             editManifest.OwnerProject = project.Name;
             editManifest.WmAppManifestFilePath = itempath;
             // AssemblyVersion may end in a wildcard. For example, "1.0.*" becomes "1.0" before it
@@ -449,8 +446,8 @@ namespace WindowsPhoneCommands
                 menuCommand.Visible = false;
                 return;
             }
-            var uiShell = GetService(typeof(SVsSolution)) as IVsSolution;
-            menuCommand.Visible = EnvPhoneDevice.IsPhoneProject(uiShell, currProject);
+            var solution = GetService(typeof(SVsSolution)) as IVsSolution;
+            menuCommand.Visible = EnvPhoneDevice.IsPhoneProject(solution, currProject);
 
 
         }
@@ -614,27 +611,27 @@ namespace WindowsPhoneCommands
         /// </summary>
         private void CreateResxMenuCommandPrjExecuteQueryStatus(object sender, EventArgs e)
         {
-            var uiShell = GetService(typeof(SVsSolution)) as IVsSolution;
+            var solution = GetService(typeof(SVsSolution)) as IVsSolution;
             var currProject = EnvPhoneDevice.GetCurrentProject(EnvDte);
-            var guid = EnvPhoneDevice.GetProjectGuid(uiShell, currProject);
+            var guid = EnvPhoneDevice.GetProjectGuid(solution, currProject);
             var command = (OleMenuCommand)sender;
             if (command.CommandID.ID == 0x103)
             {
                 // This uses the same id formula as CloseToolWindows with 0x103, so each project
                 // gets one localization window, and that window is closed with the project.
-                var localizationWindows = (WpcLocationToolWindow)CreateWindow<WpcLocationToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x103.GetHashCode()));
-                localizationWindows.OwnerProject = currProject.Name;
-                localizationWindows.NeutralResource = EnvPhoneDevice.GetNeutralResourcesLanguage(currProject);
+                var localizationWindow = (WpcLocationToolWindow)CreateWindow<WpcLocationToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x103));
+                localizationWindow.OwnerProject = currProject.Name;
+                localizationWindow.NeutralResource = EnvPhoneDevice.GetNeutralResourcesLanguage(currProject);
                 // Supported cultures are stored separated by ';'. Empty entries are dropped, so
                 // "en-US;;es-ES;" becomes two cultures.
-                localizationWindows.SupportedCultures = EnvPhoneDevice.GetSupportedCultures(currProject).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                ShowWindow(localizationWindows);
+                localizationWindow.SupportedCultures = EnvPhoneDevice.GetSupportedCultures(currProject).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                ShowWindow(localizationWindow);
             }
             if (command.CommandID.ID == 0x104)
             {
                 // This uses the same id formula as CloseToolWindows with 0x104, so each project
                 // gets one translate window, and that window is closed with the project.
-                var translateWindow = (WpcTranslteToolWindow)CreateWindow<WpcTranslteToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x104.GetHashCode()));
+                var translateWindow = (WpcTranslteToolWindow)CreateWindow<WpcTranslteToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x104));
                 translateWindow.OwnerProject = currProject.Name;
                 translateWindow.NeutralResource = EnvPhoneDevice.GetNeutralResourcesLanguage(currProject);
                 translateWindow.SupportedCultures = EnvPhoneDevice.GetSupportedCultures(currProject).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
@@ -668,29 +665,29 @@ namespace WindowsPhoneCommands
                 (int)__VSHPROPID.VSHPROPID_ProjectIDGuid, out projectGuid));
             // A project with no ProjectIDGuid gives the empty GUID. No window was created for it
             // under a real id, so nothing is closed.
-            if (projectGuid == new Guid()) return;
+            if (projectGuid == Guid.Empty) return;
 
             // These ids must match the ones computed in LaunchEditManifest and
             // CreateResxMenuCommandPrjExecuteQueryStatus. If the formula differs, the windows stay
             // open after their project closes.
-            var windowGuid = Math.Abs(projectGuid.ToString().GetHashCode() - 0x102.GetHashCode());
+            var windowId = Math.Abs(projectGuid.ToString().GetHashCode() - 0x102);
             // Passing false means the lookup never creates a window just to close it.
-            var window = this.FindToolWindow(typeof(WmAppManifestToolWindow), windowGuid, false);
+            var window = this.FindToolWindow(typeof(WmAppManifestToolWindow), windowId, false);
             if (window != null)
             {
                 this.CloseWindow(window);
 
             }
-            windowGuid = Math.Abs(projectGuid.ToString().GetHashCode() - 0x103.GetHashCode());
-            window = this.FindToolWindow(typeof(WpcLocationToolWindow), windowGuid, false);
+            windowId = Math.Abs(projectGuid.ToString().GetHashCode() - 0x103);
+            window = this.FindToolWindow(typeof(WpcLocationToolWindow), windowId, false);
             if (window != null)
             {
                 this.CloseWindow(window);
 
             }
 
-            windowGuid = Math.Abs(projectGuid.ToString().GetHashCode() - 0x104.GetHashCode());
-            window = this.FindToolWindow(typeof(WpcTranslteToolWindow), windowGuid, false);
+            windowId = Math.Abs(projectGuid.ToString().GetHashCode() - 0x104);
+            window = this.FindToolWindow(typeof(WpcTranslteToolWindow), windowId, false);
             if (window != null)
             {
                 this.CloseWindow(window);
@@ -893,7 +890,7 @@ namespace WindowsPhoneCommands
             if (EnvPhoneDevice.IsPhoneProject(hierarchy))
             {
                 object pVar;
-                hierarchy.GetProperty((uint)VSConstants.VSITEMID.Root,
+                hierarchy.GetProperty(VSConstants.VSITEMID_ROOT,
                     (int)__VSHPROPID.VSHPROPID_Name, out pVar);
                 _projectNameStartup = (string)pVar;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows;
 using EnvDTE80;
 using Microsoft.VisualStudio.Shell;
 
@@ -10,10 +9,10 @@ namespace WindowsPhoneCommands
     /// The Guid identifies this tool window type to the IDE; changing it makes the shell treat it
     /// as a different window, so saved layout and registration no longer match.
     /// </summary>
-    [Guid("5438a6b4-4fab-4a32-8e22-7cf82f65e556")]
+    [Guid(GuidList.GuidToolWindowPersistanceString)]
     public class WpcMainToolWindow : ToolWindowPane
     {
-        private readonly FrameworkElement _control;
+        private readonly MainControl _control;
 
         public WpcMainToolWindow()
             : base(null)
@@ -44,56 +43,53 @@ namespace WindowsPhoneCommands
         protected override void Dispose(bool disposing)
         {
             if (_control != null)
-                if (((MainControl)_control).Timer != null)
+                if (_control.Timer != null)
                 {
-                    ((MainControl)_control).Timer.Stop();
+                    _control.Timer.Stop();
                 }
             base.Dispose(disposing);
         }
 
         #region "Task List"
 
-        /// <summary>
-        /// Every forwarding method casts to MainControl, so _control must always be a MainControl.
-        /// </summary>
         internal void ShowInfoEnvDevice()
         {
-            ((MainControl)_control).ShowInfoEnvDevice();
+            _control.ShowInfoEnvDevice();
         }
 
         #endregion
 
         internal void UpdateMenu(bool allowedTools)
         {
-            ((MainControl)_control).UpdateMenu(allowedTools);
+            _control.UpdateMenu(allowedTools);
 
         }
 
         internal void ResetBuild()
         {
 
-            ((MainControl)_control).ResetBuild();
+            _control.ResetBuild();
         }
 
 
         internal void StartSolutionBuild()
         {
-            ((MainControl)_control).StartSolutionBuild();
+            _control.StartSolutionBuild();
         }
 
         internal void EndSolutionBuild(string msg)
         {
-            ((MainControl)_control).EndSolutionBuild(msg);
+            _control.EndSolutionBuild(msg);
         }
 
         internal void BuildSolutionStatus(string name, double currentPrj, int totPrj)
         {
-            ((MainControl)_control).BuildSolutionStatus(name, currentPrj, totPrj);
+            _control.BuildSolutionStatus(name, currentPrj, totPrj);
         }
 
         internal void ConnectDebug()
         {
-            ((MainControl)_control).ConnectDebug();
+            _control.ConnectDebug();
         }
 
         /// <summary>

@@ -60,7 +60,6 @@ namespace WindowsPhoneCommands
             // http://msdn.microsoft.com/en-us/library/ff769510(v=VS.92).aspx
             using (var manifest = GetFileStreamFromXap("WMAppManifest.xml"))
             {
-                var deployment = new WpDeployApplication();
                 // Read the manifest into an XPath navigator.
                 var doc = new XPathDocument(manifest);
                 // Takes the first App element anywhere in the document; if there is none, every
@@ -80,10 +79,6 @@ namespace WindowsPhoneCommands
                     var icon = nav.SelectSingleNode("//App//IconPath");
                     if(icon != null)
                         Icon = icon.ToString();
-
-                    deployment.Guid = Guid;
-                    deployment.Title = Title;
-                    deployment.RenameTitle = string.Empty;
                 }
             }
         }
