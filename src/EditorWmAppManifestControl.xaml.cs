@@ -36,10 +36,10 @@ namespace WindowsPhoneCommands
         {
             this._parentWindow = parentWindow;
             this.InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainControlLoaded);
+            this.Loaded += new RoutedEventHandler(EditorWmAppManifestControlLoaded);
         }
 
-        private void MainControlLoaded(object sender, RoutedEventArgs e)
+        private void EditorWmAppManifestControlLoaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire again whenever the control is re-hosted, for example when the tool
             // window is re-docked. The flag keeps the file lists and the manifest from being

@@ -147,7 +147,6 @@ namespace WindowsPhoneCommands
 
         private void SetNeutralLng(string defaultvalue, bool first)
         {
-            CheckBox chkbox;
             if (first)
             {
                 // On first call the value is a culture key; it is replaced by its display name so
@@ -160,59 +159,53 @@ namespace WindowsPhoneCommands
             // mark, removing the " ***" suffix.
             foreach (CheckBox chk in Col0SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.IsEnabled == false))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = true;
-                chkbox.Opacity = 1;
-                chkbox.Content = chkbox.Content.ToString().Replace("***", "");
+                chk.IsChecked = false;
+                chk.IsEnabled = true;
+                chk.Opacity = 1;
+                chk.Content = chk.Content.ToString().Replace("***", "");
             }
             foreach (CheckBox chk in Col1SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.IsEnabled == false))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = true;
-                chkbox.Opacity = 1;
-                chkbox.Content = chkbox.Content.ToString().Replace("***", "");
+                chk.IsChecked = false;
+                chk.IsEnabled = true;
+                chk.Opacity = 1;
+                chk.Content = chk.Content.ToString().Replace("***", "");
             }
             foreach (CheckBox chk in Col2SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.IsEnabled == false))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = true;
-                chkbox.Opacity = 1;
-                chkbox.Content = chkbox.Content.ToString().Replace("***", "");
+                chk.IsChecked = false;
+                chk.IsEnabled = true;
+                chk.Opacity = 1;
+                chk.Content = chk.Content.ToString().Replace("***", "");
             }
             // With no matching neutral language every box stays available.
             if (knlg == null) return;
             foreach (CheckBox chk in Col0SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == knlg))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = false;
+                chk.IsChecked = false;
+                chk.IsEnabled = false;
                 // The neutral language box is hidden and disabled so it can be neither chosen as
                 // an extra language nor counted as an existing file.
-                chkbox.Opacity = 0;
+                chk.Opacity = 0;
             }
             foreach (CheckBox chk in Col1SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == knlg))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = false;
-                chkbox.Opacity = 0;
+                chk.IsChecked = false;
+                chk.IsEnabled = false;
+                chk.Opacity = 0;
             }
             foreach (CheckBox chk in Col2SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == knlg))
             {
-                chkbox = chk;
-                chkbox.IsChecked = false;
-                chkbox.IsEnabled = false;
-                chkbox.Opacity = 0;
+                chk.IsChecked = false;
+                chk.IsEnabled = false;
+                chk.Opacity = 0;
             }
         }
 
         private void CreateListLng()
         {
             string[] supplng = EnvPhoneDevice.PhoneLanguageSupport().Values.ToArray();
-            string[] supkltpl = EnvPhoneDevice.PhoneLanguageSupport().Keys.ToArray();
+            string[] supplngkeys = EnvPhoneDevice.PhoneLanguageSupport().Keys.ToArray();
             // Splits the languages into three columns; the last column takes the remainder, for
             // example 41 languages give 13, 13 and 15.
             int tam = supplng.Length / 3;
@@ -223,7 +216,7 @@ namespace WindowsPhoneCommands
             {
                 CheckBox chk = new CheckBox()
                 {
-                    Tag = supkltpl[i],
+                    Tag = supplngkeys[i],
                     Content = supplng[i],
                     Margin = new Thickness(0, 5, 0, 3)
                 };
@@ -233,7 +226,7 @@ namespace WindowsPhoneCommands
             {
                 CheckBox chk = new CheckBox()
                 {
-                    Tag = supkltpl[i],
+                    Tag = supplngkeys[i],
                     Content = supplng[i],
                     Margin = new Thickness(0, 5, 0, 3)
                 };
@@ -243,7 +236,7 @@ namespace WindowsPhoneCommands
             {
                 CheckBox chk = new CheckBox()
                 {
-                    Tag = supkltpl[i],
+                    Tag = supplngkeys[i],
                     Content = supplng[i],
                     Margin = new Thickness(0, 5, 0, 3)
                 };
@@ -304,48 +297,45 @@ namespace WindowsPhoneCommands
             // Clears the marks of the previous file or folder before applying the new ones, so
             // switching selection never leaves stale disabled boxes.
             SetNeutralLng(CboPrjLng.Text, false);
-            foreach (string suplng1 in listlanguages)
+            foreach (string suplng in listlanguages)
             {
                 // The solution is searched for the file found on disk: the full-culture name, else
                 // the two-letter one.
-                string lngfile = System.IO.File.Exists(resfolder + fname + "." + suplng1 + ext) ? suplng1 : suplng1.Substring(0, 2);
+                string lngfile = System.IO.File.Exists(resfolder + fname + "." + suplng + ext) ? suplng : suplng.Substring(0, 2);
                 foreach (
                     CheckBox chk in
                         Col0SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(
-                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng1))
+                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng))
                 {
-                    CheckBox chkbox = chk;
                     // A file found on disk but not in the solution gets the " *** " suffix;
                     // SetNeutralLng strips it when the box is reset.
                     ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
-                    if (item == null) chkbox.Content += " ***";
+                    if (item == null) chk.Content += " ***";
                     // Disabled with opacity left at 1 means "already exists"; the neutral language
                     // is disabled with opacity 0. The save step tells the two apart by opacity.
-                    chkbox.IsChecked = false;
-                    chkbox.IsEnabled = false;
+                    chk.IsChecked = false;
+                    chk.IsEnabled = false;
                 }
                 foreach (
                     CheckBox chk in
                         Col1SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(
-                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng1))
+                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng))
                 {
-                    CheckBox chkbox = chk;
                     ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
-                    if (item == null) chkbox.Content += " ***";
-                    chkbox.IsChecked = false;
-                    chkbox.IsEnabled = false;
+                    if (item == null) chk.Content += " ***";
+                    chk.IsChecked = false;
+                    chk.IsEnabled = false;
                 }
 
                 foreach (
                     CheckBox chk in
                         Col2SupLng.Children.Cast<object>().Select(obj => obj as CheckBox).Where(
-                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng1))
+                            chk => chk != null && chk.Tag != null).Where(chk => chk.Tag.ToString() == suplng))
                 {
-                    CheckBox chkbox = chk;
                     ProjectItem item = Package.EnvDte.Solution.FindProjectItem(fname + "." + lngfile + ext);
-                    if (item == null) chkbox.Content += " ***";
-                    chkbox.IsChecked = false;
-                    chkbox.IsEnabled = false;
+                    if (item == null) chk.Content += " ***";
+                    chk.IsChecked = false;
+                    chk.IsEnabled = false;
                 }
             }
         }
@@ -459,8 +449,8 @@ namespace WindowsPhoneCommands
                     if (CboTargetFolder.SelectedIndex > 0) targetfolder = (string)CboTargetFolder.SelectedItem;
                     // Builds the folder path relative to the project root; index 0, the root
                     // entry, maps to an empty string.
-                    string aux = new DirectoryInfo(_rootproject + targetfolder).FullName.Replace(_rootproject, "");
-                    folderResources = EnvPhoneDevice.FolderExistProject(seletedProject, aux);
+                    string relativeFolder = new DirectoryInfo(_rootproject + targetfolder).FullName.Replace(_rootproject, "");
+                    folderResources = EnvPhoneDevice.FolderExistProject(seletedProject, relativeFolder);
                 }
 
                 // search if template is registered
@@ -733,11 +723,11 @@ namespace WindowsPhoneCommands
         private void UpdateProjectFile(Project seletedProject, ProjectItem folderResource, string nameNeutralResource)
         {
             string path;
-            string newsuporLgj;
+            string supportedCultures;
             path = seletedProject.FullName;
             // The neutral language always comes first in the list, followed by each culture found
             // among the project items.
-            newsuporLgj = EnvPhoneDevice.GetKeyPhoneLanguageSupport(CboPrjLng.Text) + ";";
+            supportedCultures = EnvPhoneDevice.GetKeyPhoneLanguageSupport(CboPrjLng.Text) + ";";
 
             ProjectItems settedItems = seletedProject.ProjectItems;
             if (folderResource != null) settedItems = folderResource.ProjectItems;
@@ -754,13 +744,13 @@ namespace WindowsPhoneCommands
                     if (dotPos > 0)
                     {
                         string lng = file.Substring(0, dotPos);
-                        newsuporLgj = newsuporLgj + lng + ";";
+                        supportedCultures = supportedCultures + lng + ";";
                     }
                 }
             }
             // Drops the trailing separator, so "en-US;fr-FR;" becomes "en-US;fr-FR".
-            if (newsuporLgj.EndsWith(";"))
-                newsuporLgj = newsuporLgj.Substring(0, newsuporLgj.Length - 1);
+            if (supportedCultures.EndsWith(";"))
+                supportedCultures = supportedCultures.Substring(0, supportedCultures.Length - 1);
 
             IVsSolution vssol = Package.GetServiceHelper(typeof(SVsSolution)) as IVsSolution;
             if (vssol != null)
@@ -793,7 +783,7 @@ namespace WindowsPhoneCommands
                     // unchanged.
                     if (childNodes.Count == 1)
                     {
-                        childNodes[0].InnerText = newsuporLgj;
+                        childNodes[0].InnerText = supportedCultures;
                     }
                     else
                     {
@@ -801,7 +791,7 @@ namespace WindowsPhoneCommands
                         if (childNodes.Count == 1 && childNodes[0].ParentNode != null)
                         {
                             XmlElement xnode = doc.CreateElement("SupportedCultures", prefix);
-                            xnode.InnerText = newsuporLgj;
+                            xnode.InnerText = supportedCultures;
                             childNodes[0].ParentNode.AppendChild(xnode);
                         }
                     }

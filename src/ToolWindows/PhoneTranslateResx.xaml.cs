@@ -287,14 +287,14 @@ namespace WindowsPhoneCommands.ToolWindows
 			if (error)
 			{
 
-				var x = VsTheming.GetColorError();
+				var errorBrush = VsTheming.GetColorError();
 
 				// The check stops a repeated error from overwriting the saved brush in Tag with
 				// the error brush.
-				if (control.BorderBrush != x)
+				if (control.BorderBrush != errorBrush)
 				{
 					control.Tag = control.BorderBrush;
-					control.BorderBrush = x;
+					control.BorderBrush = errorBrush;
 					control.ToolTip = tootip;
 				}
 
@@ -380,23 +380,23 @@ namespace WindowsPhoneCommands.ToolWindows
 					}
 
 					var row = new ModelResxTranslateAll();
-					row.GetType().GetProperty("KeyOrphans").SetValue(row, false, null);
-					row.GetType().GetProperty("Key").SetValue(row, d.Key.ToString(), null);
-					row.GetType().GetProperty("Comment").SetValue(row, node.Comment, null);
+					row.KeyOrphans = false;
+					row.Key = d.Key.ToString();
+					row.Comment = node.Comment;
 
 					if (isValidString)
 					{
-						row.GetType().GetProperty("IsValidString").SetValue(row, true, null);
-						row.GetType().GetProperty("SourceValue").SetValue(row, sourcevalue.ToString(), null);
-						row.GetType().GetProperty("OriginalValue").SetValue(row, sourcevalue.ToString(), null);
+						row.IsValidString = true;
+						row.SourceValue = sourcevalue.ToString();
+						row.OriginalValue = sourcevalue.ToString();
 					}
 					else
 					{
-						row.GetType().GetProperty("IsValidString").SetValue(row, false, null);
+						row.IsValidString = false;
 						// For a non-string node the grid shows the FileRef text, and OriginalValue
 						// keeps the node itself so that saving can write it back unchanged.
-						row.GetType().GetProperty("SourceValue").SetValue(row, node.FileRef.ToString(), null);
-						row.GetType().GetProperty("OriginalValue").SetValue(row, node, null);
+						row.SourceValue = node.FileRef.ToString();
+						row.OriginalValue = node;
 						// Non-string nodes do not count as translatable keys.
 						qtdtotalnk--;
 					}
@@ -458,13 +458,13 @@ namespace WindowsPhoneCommands.ToolWindows
 						//	for better performance, I will look compare to grab key I leave IDictionaryEnumerator 
 						//	instead foreach (DictionaryEntry d in reader)
 
-						IDictionaryEnumerator reader1 = reader.GetEnumerator();
+						IDictionaryEnumerator entries = reader.GetEnumerator();
 
 						try
 						{
-							while (reader1.MoveNext())
+							while (entries.MoveNext())
 							{
-								DictionaryEntry d = reader1.Entry;
+								DictionaryEntry d = entries.Entry;
 								var node = (ResXDataNode)d.Value;
 								// Keys match with case-sensitive equality. An orphan key found in
 								// several culture files matches the orphan row inserted by the
@@ -515,18 +515,18 @@ namespace WindowsPhoneCommands.ToolWindows
 									// an orphan.
 									_qtdKeyOrph++;
 									var row = new ModelResxTranslateAll();
-									row.GetType().GetProperty("KeyOrphans").SetValue(row, true, null);
-									row.GetType().GetProperty("Key").SetValue(row, d.Key.ToString(), null);
+									row.KeyOrphans = true;
+									row.Key = d.Key.ToString();
 
 									if (isValidString)
 									{
-										row.GetType().GetProperty("IsValidString").SetValue(row, true, null);
+										row.IsValidString = true;
 										row.GetType().GetProperty(value).SetValue(row, sourcevalue.ToString(), null);
 										row.GetType().GetProperty(original).SetValue(row, sourcevalue.ToString(), null);
 									}
 									else
 									{
-										row.GetType().GetProperty("IsValidString").SetValue(row, false, null);
+										row.IsValidString = false;
 										row.GetType().GetProperty(value).SetValue(row, node.FileRef.ToString(), null);
 										row.GetType().GetProperty(original).SetValue(row, node, null);
 									}
@@ -539,7 +539,7 @@ namespace WindowsPhoneCommands.ToolWindows
 						{
 							// The enumerator is disposed if it supports it, whether the loop ends
 							// normally or by an exception.
-							var disposable = reader1 as IDisposable;
+							var disposable = entries as IDisposable;
 							if (disposable != null) disposable.Dispose();
 						}
 
@@ -567,10 +567,10 @@ namespace WindowsPhoneCommands.ToolWindows
 				estyle.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
 				estyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(5)));
 
-				var stylexx = new Style(typeof(CheckBox));
-				stylexx.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
-				stylexx.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center));
-				stylexx.Setters.Add(new Setter(IsEnabledProperty, false));
+				var estylecheck = new Style(typeof(CheckBox));
+				estylecheck.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
+				estylecheck.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center));
+				estylecheck.Setters.Add(new Setter(IsEnabledProperty, false));
 
 				var stylecheck = new Style(typeof(CheckBox));
 				stylecheck.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
@@ -586,7 +586,7 @@ namespace WindowsPhoneCommands.ToolWindows
 					MinWidth = 50,
 					IsReadOnly = false,
 					ElementStyle = stylecheck,
-					EditingElementStyle = stylexx,
+					EditingElementStyle = estylecheck,
 					HeaderStyle = hstyle
 				};
 
@@ -833,7 +833,7 @@ namespace WindowsPhoneCommands.ToolWindows
 								continue;
 							}
 
-							object sourcevalue = row.GetType().GetProperty("SourceValue").GetValue(row, null) ?? string.Empty;
+							object sourcevalue = row.SourceValue ?? string.Empty;
 
 							if (string.IsNullOrEmpty(sourcevalue.ToString()))
 							{
@@ -1081,7 +1081,7 @@ namespace WindowsPhoneCommands.ToolWindows
 				if (sourchange)
 				{
 					bool keyexists = false;
-					foreach (object item in (IEnumerable)DGResx.Items)
+					foreach (object item in DGResx.Items)
 					{
 						var ro = item as ModelResxTranslateAll;
 						if (ro != null)
@@ -1109,7 +1109,7 @@ namespace WindowsPhoneCommands.ToolWindows
 
 				if (sourchange)
 				{
-					row.GetType().GetProperty("Key").SetValue(row, stringeditvalue, null);
+					row.Key = stringeditvalue;
 				}
 				else
 				{
@@ -1372,8 +1372,8 @@ namespace WindowsPhoneCommands.ToolWindows
 						if (string.IsNullOrEmpty(valueedt.ToString()) && cell.Column.DisplayIndex > 2)
 						{
 							string header = cell.Column.Header.ToString();
-							var microsofttrans = new MenuItem { Header = String.Format(WindowsPhoneCommands.Resources.MenuTransTo, header) };
-							microsofttrans.Click += delegate
+							var mitranslate = new MenuItem { Header = String.Format(WindowsPhoneCommands.Resources.MenuTransTo, header) };
+							mitranslate.Click += delegate
 							{
 								if (!CanTranslate())
 								{
@@ -1396,7 +1396,7 @@ namespace WindowsPhoneCommands.ToolWindows
 									Dispatcher.BeginInvoke(new Action(RefreshItens), DispatcherPriority.ApplicationIdle, null);
 								}
 							};
-							cm.Items.Add(microsofttrans);
+							cm.Items.Add(mitranslate);
 						}
 
 						// if Value != from sourcen nutral or if is neutral no Equals Original and not sourceValue
@@ -1555,7 +1555,7 @@ namespace WindowsPhoneCommands.ToolWindows
 							var resxwriter = new ResXResourceWriter(filename);
 
 							// from Datagrid get values from update
-							foreach (object item in (IEnumerable)DGResx.Items)
+							foreach (object item in DGResx.Items)
 							{
 								var row = item as ModelResxTranslateAll;
 								if (row == null)
@@ -1570,10 +1570,10 @@ namespace WindowsPhoneCommands.ToolWindows
 									// If valid and not empty
 									if (row.IsValidString)
 									{
-										object value = t.GetProperty("SourceValue").GetValue(row, null);
+										object value = row.SourceValue;
 										var node = new ResXDataNode(row.Key, value);
 										// A comment is written only when it is non-empty.
-										object cm = t.GetProperty("Comment").GetValue(row, null) ?? string.Empty;
+										object cm = row.Comment ?? string.Empty;
 										if (!string.IsNullOrEmpty(cm.ToString()))
 										{
 											node.Comment = cm.ToString();
@@ -1582,8 +1582,7 @@ namespace WindowsPhoneCommands.ToolWindows
 									}
 									else
 									{
-										object bnrep = t.GetProperty("OriginalValue").GetValue(row, null) ?? string.Empty;
-										var node = bnrep as ResXDataNode;
+										var node = row.OriginalValue as ResXDataNode;
 										if (node != null)
 										{
 											resxwriter.AddResource(node);

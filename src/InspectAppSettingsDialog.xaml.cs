@@ -97,7 +97,7 @@ namespace WindowsPhoneCommands
             // define.
             foreach (var item in Settings)
             {
-                string items = item.Key;
+                string header = item.Key;
                 // nodeIsNode is false exactly when the value is an XmlNode. nodeIsIList marks
                 // values that implement IList.
                 bool nodeIsNode = true;
@@ -110,13 +110,13 @@ namespace WindowsPhoneCommands
                     // shows as "Score (Int32)". A key with no '|' shows as "key (Custom Type)".
                     // Empty parts are dropped first and parts after the second are ignored, so
                     // "a||b" also gives "a (b)".
-                    string[] teste = items.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (teste.Length == 1)
+                    string[] parts = header.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length == 1)
                     {
-                        items += " (Custom Type)";
+                        header += " (Custom Type)";
                     } else
                     {
-                        items = teste[0] + " (" + teste[1] + ")";
+                        header = parts[0] + " (" + parts[1] + ")";
                     }
                 } else if (item.Value != null) // Identifica se o node eh um IList
                 {
@@ -133,11 +133,11 @@ namespace WindowsPhoneCommands
                             if (typemain.IsGenericType)
                             {
                                 Type typeilist = typemain.GetGenericArguments()[0];
-                                items = items + " (" + typeilist.Name + "[" + ilistvar.Count + "])";
+                                header = header + " (" + typeilist.Name + "[" + ilistvar.Count + "])";
                             }
                             else
                             {
-                                items = items + " (" + typemain.Name.Replace("[]", "") + "[" + ilistvar.Count + "])";
+                                header = header + " (" + typemain.Name.Replace("[]", "") + "[" + ilistvar.Count + "])";
                             }
                         } else
                         {
@@ -145,24 +145,24 @@ namespace WindowsPhoneCommands
                             // its type argument.
                             if (typemain.IsGenericType)
                             {
-                                items += " (IList[0])";
+                                header += " (IList[0])";
                             }
                             else
                             {
-                                items = items + " (" + typemain.Name.Replace("[]", "") + "[0])";
+                                header = header + " (" + typemain.Name.Replace("[]", "") + "[0])";
                             }
                         }
                     } else
                     {
                         // Any other value shows its runtime type name, for example "key
                         // (Boolean)".
-                        items = items + " (" + typemain.Name + ")";
+                        header = header + " (" + typemain.Name + ")";
                     }
                 }
 
-                var account = new TreeViewWithIcons()
+                var keyNode = new TreeViewWithIcons()
                                 {
-                                    HeaderText = items,
+                                    HeaderText = header,
                                     Tag = null,
                                     Icon = new BitmapImage(new Uri("/WindowsPhoneCommands;component/Resources/key.png", UriKind.RelativeOrAbsolute)),
                                     IconHeight = 16,
@@ -175,7 +175,7 @@ namespace WindowsPhoneCommands
                 {
                     if (!nodeIsIList)
                     {
-                        account.Items.Add(new TreeViewWithIcons()
+                        keyNode.Items.Add(new TreeViewWithIcons()
                                               {
                                                   HeaderText = Convert.ToString(item.Value),
                                                   Tag = null,
@@ -190,7 +190,7 @@ namespace WindowsPhoneCommands
                         var ilistsub = item.Value as IList;
                         foreach (object ivar in ilistsub)
                         {
-                            account.Items.Add(new TreeViewWithIcons()
+                            keyNode.Items.Add(new TreeViewWithIcons()
                                                   {
                                                       HeaderText = Convert.ToString(ivar),
                                                       Tag = null,
@@ -208,7 +208,7 @@ namespace WindowsPhoneCommands
                     // Cria o node com o valor do elemento
                     if (nodesitem.HasChildNodes == false)
                     {
-                        account.Items.Add(new TreeViewWithIcons()
+                        keyNode.Items.Add(new TreeViewWithIcons()
                                               {
                                                   HeaderText = nodesitem.InnerText,
                                                   Tag = null,
@@ -220,11 +220,11 @@ namespace WindowsPhoneCommands
                     } else
                     {
                         // CreatesubTree adds to and returns the same node, so this assignment
-                        // leaves account unchanged.
-                        account = CreatesubTree(account, nodesitem);
+                        // leaves keyNode unchanged.
+                        keyNode = CreatesubTree(keyNode, nodesitem);
                     }
                 }
-                maintreeview.Items.Add(account);
+                maintreeview.Items.Add(keyNode);
             }
 
             // Only the root is expanded; key nodes start collapsed.
