@@ -292,9 +292,9 @@ namespace WindowsPhoneCommands
             var guid = EnvPhoneDevice.GetProjectGuid(solution, project);
 
             // The pane id is derived from the project GUID string hash minus the command id (0x102
-            // is 258). For example, a hash of 1000 gives id 742 and a hash of -1000 gives id 1258. CloseToolWindows uses
-            // the same formula, so any change here must also be made there, or the window will not
-            // be found when its project closes.
+            // is 258). For example, a hash of 1000 gives id 742 and a hash of -1000 gives id 1258.
+            // CloseToolWindows uses the same formula, so any change here must also be made there,
+            // or the window will not be found when its project closes.
             var editManifest = (WmAppManifestToolWindow)CreateWindow<WmAppManifestToolWindow>(Math.Abs(guid.ToString().GetHashCode() - 0x102));
             editManifest.OwnerProject = project.Name;
             editManifest.WmAppManifestFilePath = itempath;
